@@ -136,6 +136,7 @@ public class Brush : MonoBehaviour, IPointerClickHandler {
 	}
 
 	public void OnPointerClick(PointerEventData eventData){
+		Clicked();
 	}
 
 	// Update is called once per frame
