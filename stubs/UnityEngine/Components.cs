@@ -7,7 +7,6 @@ namespace UnityEngine {
 	public class ParticleSystem : Component {
 		public struct Particle {
 			public float remainingLifetime;
-			public Color32 startColor;
 		}
 		readonly List<Particle> live = new List<Particle>();
 		public Color startColor { get; set; } = Color.white;
@@ -17,7 +16,7 @@ namespace UnityEngine {
 
 		public void Emit(int count) {
 			for (int i = 0; i < count && live.Count < maxParticles; i++)
-				live.Add(new Particle { remainingLifetime = startLifetime, startColor = startColor });
+				live.Add(new Particle { remainingLifetime = startLifetime });
 		}
 
 		public int GetParticles(Particle[] particles) {
@@ -27,7 +26,7 @@ namespace UnityEngine {
 		}
 
 		void Update() {
-			for (int i = 0; i < live.Count; i++) live[i] = new Particle { remainingLifetime = live[i].remainingLifetime - Time.deltaTime, startColor = live[i].startColor };
+			for (int i = 0; i < live.Count; i++) live[i] = new Particle { remainingLifetime = live[i].remainingLifetime - Time.deltaTime };
 			live.RemoveAll(p => p.remainingLifetime <= 0);
 		}
 	}
@@ -51,7 +50,7 @@ namespace UnityEngine {
 
 	/// <summary>Hermite interpolation between keys by their tangents; flat outside the first and last key.</summary>
 	public class AnimationCurve {
-		public Keyframe[] keys;
+		readonly Keyframe[] keys;
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys.OrderBy(k => k.time).ToArray(); }
 		public float Evaluate(float time) {
 			if (keys.Length == 0) return 0;

@@ -33,7 +33,6 @@ namespace UnityEngine {
 		/// the copies; the copy keeps the original's world pose and runs Awake if it is active.
 		/// </summary>
 		public static Object Instantiate(Object original) {
-			if (original is Component component) return Instantiate(component.gameObject).GetComponents<Component>()[component.gameObject.components.IndexOf(component)];
 			if (original is not GameObject source) return original.Clone();
 			var map = new Dictionary<Object, Object>();
 			GameObject copy = Copy(source, map);
@@ -67,12 +66,12 @@ namespace UnityEngine {
 			return copy;
 		}
 
-		// The engine's own components copy all their state; scripts copy their serialized fields.
+		// The engine's own components copy all their state; scripts copy their public fields.
 		static void CopyFields(Component from, Component to, Dictionary<Object, Object> map) {
 			bool engine = from.GetType().Assembly == typeof(Object).Assembly;
 			for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsDefined(typeof(NonSerializedAttribute)) || !(engine || t == typeof(Behaviour) || f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute)) || !(engine || t == typeof(Behaviour) || f.IsPublic)) continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
 				}
 			}
@@ -94,7 +93,6 @@ namespace UnityEngine {
 		}
 	}
 
-	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -111,7 +109,6 @@ namespace UnityEngine {
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components) {
 			this.name = name;
 			transform = components.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform();
@@ -182,7 +179,6 @@ namespace UnityEngine {
 		public Vector3 localScale { get; set; } = Vector3.one;
 		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Transform parent { get => parentTransform; set => SetParent(value); }
-		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

@@ -114,6 +114,7 @@ namespace UnityEngine {
 		public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
 		public static void SetGlobalMatrix(string name, Matrix4x4 value) => globals[name] = value;
 		public static float GetGlobalFloat(string name) => globals.TryGetValue(name, out object v) ? (float)v : 0;
+		public static Texture GetGlobalTexture(string name) => globals.TryGetValue(name, out object v) ? (Texture)v : null;
 		public static Vector4 GetGlobalVector(string name) => globals.TryGetValue(name, out object v) ? (Vector4)v : default;
 	}
 
@@ -138,23 +139,22 @@ namespace UnityEngine {
 	public enum TextureFormat { ARGB32 }
 
 	public class Texture : Object {
+		public int width { get; protected set; }
+		public int height { get; protected set; }
 		public FilterMode filterMode { get; set; }
 		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public class Texture2D : Texture {
 		readonly Color[] pixels;
-		public int width { get; }
-		public int height { get; }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
 		public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-		public Color GetPixel(int x, int y) => pixels[y * width + x];
 		// Uploads to the graphics card, which the stand-in does not have.
 		public void Apply() { }
 	}
 
 	public class Cubemap : Texture {
-		public Cubemap(int size, TextureFormat format, bool mipmap) { }
+		public Cubemap(int size, TextureFormat format, bool mipmap) { width = height = size; }
 	}
 
 	public class Sprite : Object { }
