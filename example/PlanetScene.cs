@@ -241,8 +241,8 @@ public class PlanetScene {
 		mainCamera = Make("Main Camera", pivot.transform, typeof(Camera), typeof(EventCamera), typeof(Antialiasing), typeof(VignetteAndChromaticAberration));
 		mainCamera.tag = "MainCamera";
 		EventCamera eventCamera = mainCamera.GetComponent<EventCamera>();
-		eventCamera.zoomLevelTarget = 0.6f;
-		eventCamera.zoomLevel = 0.6f;
+		eventCamera.zoomLevelTarget = 1;
+		eventCamera.zoomLevel = 0.5f;
 	}
 
 	void BuildUi(Mesh tileMesh) {
