@@ -11,10 +11,10 @@ using UnityStandardAssets.ImageEffects;
 /// delivers the player's pointer events to it as the engine's event system does.
 /// </summary>
 public class PlanetScene {
-	public const float FrameTime = 1 / 60f;
+	const float FrameTime = 1 / 60f;
 	public const float Radius = 5;
 
-	public GameObject planet, grab, pivot, mainCamera, brushes, sizes, quality, eventSystem, uiPlanet, cloudPrefab, moon;
+	public GameObject planet, grab, pivot, mainCamera, brushes, sizes, eventSystem, uiPlanet, moon;
 	public Brush sea, grass, snow, river;
 	public Planet Planet => planet.GetComponent<Planet>();
 	public GameVert Tile(int index) => planet.GetComponent<TileManager>().gameVerts[index];
@@ -190,7 +190,7 @@ public class PlanetScene {
 		moon.GetComponent<Moon>().rotationSpeed = 20;
 		moon.GetComponent<Moon>().orbitSpeed = 6;
 
-		cloudPrefab = Make("Cloud", null, typeof(ParticleSystem), typeof(Cloud));
+		GameObject cloudPrefab = Make("Cloud", null, typeof(ParticleSystem), typeof(Cloud));
 		ParticleSystem particles = cloudPrefab.GetComponent<ParticleSystem>();
 		particles.startLifetime = 2;
 		particles.maxParticles = 20;
@@ -255,7 +255,7 @@ public class PlanetScene {
 		ButtonSet(sizes, "Size Marker", sizes.transform.GetChild(0));
 
 		GameObject sun = Make("Sun", null, typeof(Light));
-		quality = Make("Quality", null, typeof(RectTransform), typeof(UiQuality), typeof(AudioSource), typeof(Image));
+		GameObject quality = Make("Quality", null, typeof(RectTransform), typeof(UiQuality), typeof(AudioSource), typeof(Image));
 		UiQuality q = quality.GetComponent<UiQuality>();
 		q.planet = planet;
 		q.renderers = new Renderer[] { Planet.cloudFlow.GetComponent<MeshRenderer>(), moon.GetComponent<MeshRenderer>() };

@@ -90,7 +90,7 @@ namespace UnityEngine.SceneManagement {
 			try {
 				m?.Invoke(c, null);
 			} catch (TargetInvocationException e) {
-				Debug.Log(e.InnerException.GetType().Name + " in " + c.GetType().Name + "." + name + ": " + e.InnerException.Message);
+				Debug.LogException(e.InnerException);
 			}
 		}
 	}
@@ -125,6 +125,7 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static void Log(object message) => Console.WriteLine(message);
+		public static void LogException(Exception e) => Log(e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n')[0].Trim());
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }

@@ -47,7 +47,14 @@ namespace UnityEngine.EventSystems {
 			for (Transform t = root ? root.transform : null; t != null; t = t.parent) {
 				var handlers = t.GetComponents<T>().Where(h => h is not Behaviour b || b.enabled).ToList();
 				if (!t.gameObject.activeInHierarchy || handlers.Count == 0) continue;
-				foreach (T h in handlers) function(h, eventData);
+				foreach (T h in handlers) {
+					// Like the engine, an exception in a handler is logged and the event goes on.
+					try {
+						function(h, eventData);
+					} catch (System.Exception e) {
+						Debug.LogException(e);
+					}
+				}
 				return t.gameObject;
 			}
 			return null;
