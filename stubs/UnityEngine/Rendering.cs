@@ -51,12 +51,6 @@ namespace UnityEngine {
 
 		// Bounds serve only the renderer's culling, which the stand-in does not do.
 		public void RecalculateBounds() { }
-
-		protected override Object Clone() {
-			var copy = (Mesh)MemberwiseClone();
-			copy.destroyed = false;
-			return copy;
-		}
 	}
 
 	public struct CombineInstance {
