@@ -321,12 +321,18 @@ public class GameTriangle
         foreach(MeshFilter mf in meshFilters)
         {
             if (mf.sharedMesh == null) continue;
-            CombineInstance ci = new CombineInstance();
-            ci.mesh = mf.sharedMesh;
-            ci.transform = mf.transform.localToWorldMatrix;
-            // The material key must already be in meshDict. Only the renderer's first shared
-            // material is used, so multi-material renderers merge all their submeshes under it.
-            meshDict[mf.GetComponent<Renderer>().sharedMaterial].Add(ci);
+            Material[] mats = mf.GetComponent<Renderer>().sharedMaterials;
+            // Each submesh merges under the material in its own slot, a key already in meshDict.
+            // An empty slot, or a submesh past the last slot, draws nothing and is left out.
+            for (int s = 0; s < mf.sharedMesh.subMeshCount && s < mats.Length; s++)
+            {
+                if (mats[s] == null) continue;
+                CombineInstance ci = new CombineInstance();
+                ci.mesh = mf.sharedMesh;
+                ci.subMeshIndex = s;
+                ci.transform = mf.transform.localToWorldMatrix;
+                meshDict[mats[s]].Add(ci);
+            }
             // The source renderers are hidden because the originals stay alive until
             // UpdateTriangle destroys them later in the same frame.
             mf.GetComponent<Renderer>().enabled = false;

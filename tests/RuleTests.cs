@@ -85,30 +85,60 @@ public class RuleTests {
 		Assert.Same(s.snow, s.grass.GetLinkedBrush(s.Tile(0)));
 	}
 
-	[Fact]
-	public void TallPiecesSkipTheLevelsTheyFill() {
-		var g = new GameObject("Tall Dealer");
-		foreach (string types in new[] { "100", "110", "111" }) {
-			var piece = new GameObject("K" + types + "_h2_0", typeof(MeshFilter), typeof(MeshRenderer));
-			piece.GetComponent<MeshFilter>().sharedMesh = s.planet.GetComponent<TileManager>().mesh;
-			piece.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Custom/Land")) { name = "Tall" };
+	// Grass deals, at every level, the pieces of a new dealer: one piece a type, each with the
+	// mesh and materials given.
+	GameObject[] GrassDealsPieces(string height, Mesh mesh, params Material[] materials) {
+		var g = new GameObject("Test Dealer");
+		GameObject[] pieces = new[] { "100", "110", "111" }.Select(types => {
+			var piece = new GameObject("K" + types + "_h" + height + "_0", typeof(MeshFilter), typeof(MeshRenderer));
+			piece.GetComponent<MeshFilter>().sharedMesh = mesh;
+			piece.GetComponent<MeshRenderer>().sharedMaterials = materials;
 			piece.transform.SetParent(g.transform);
-		}
-		ModuleDealer dealer = g.AddComponent<ModuleDealer>();
+			return piece;
+		}).ToArray();
 		HeightMaterial always = s.grass.gameObject.AddComponent<HeightMaterial>();
-		always.moduleDealer = dealer;
+		always.moduleDealer = g.AddComponent<ModuleDealer>();
 		always.types = new[] { new HeightMaterial.Ints { middle = 0, ints = new[] { 1 } } };
 		s.grass.heightMaterials = new[] { always };
+		return pieces;
+	}
 
+	void RebuildGrassTile(int height) {
 		GameVert tile = s.Tile(0);
 		tile.brush = s.grass;
-		tile.height = 4;
+		tile.height = height;
 		s.planet.GetComponent<TerrainGenerator>().vertsToUpdate.Add(tile);
 		s.Frame();
+	}
+
+	MeshFilter[] Merged(string material) =>
+		s.planet.GetComponentsInChildren<MeshRenderer>().Where(r => r.sharedMaterial.name == material).Select(r => r.GetComponent<MeshFilter>()).ToArray();
+
+	[Fact]
+	public void TallPiecesSkipTheLevelsTheyFill() {
+		GrassDealsPieces("2", s.planet.GetComponent<TileManager>().mesh, new Material(Shader.Find("Custom/Land")) { name = "Tall" });
+		RebuildGrassTile(4);
 		// Levels 0 to 4 take pieces two levels tall at 0, 2 and 4: three pieces of 12 vertices each.
-		MeshFilter[] merged = s.planet.GetComponentsInChildren<MeshRenderer>().Where(r => r.sharedMaterial.name == "Tall").Select(r => r.GetComponent<MeshFilter>()).ToArray();
+		MeshFilter[] merged = Merged("Tall");
 		Assert.Equal(5, merged.Length);
 		Assert.All(merged, m => Assert.Equal(36, m.mesh.vertexCount));
+	}
+
+	[Fact]
+	public void EachSubmeshMergesUnderTheMaterialInItsSlotAndAnEmptySlotIsLeftOut() {
+		var mesh = new Mesh { vertices = s.planet.GetComponent<TileManager>().mesh.vertices, subMeshCount = 2 };
+		mesh.SetTriangles(new[] { 0, 1, 2 }, 0);
+		mesh.SetTriangles(new[] { 3, 4, 5, 6, 7, 8 }, 1);
+		Material top = new Material(Shader.Find("Custom/Land")) { name = "Top" }, side = new Material(Shader.Find("Custom/Land")) { name = "Side" };
+		GameObject[] pieces = GrassDealsPieces("1", mesh, top, side);
+		int[] Indices() => Merged("Top").Concat(Merged("Side")).Select(m => m.mesh.triangles.Length).ToArray();
+		// Levels 0 and 1 take a piece each, in each of the tile's five triangles.
+		RebuildGrassTile(1);
+		Assert.Equal(new[] { 6, 6, 6, 6, 6, 12, 12, 12, 12, 12 }, Indices());
+
+		foreach (GameObject piece in pieces) piece.GetComponent<MeshRenderer>().sharedMaterials = new[] { null, side };
+		RebuildGrassTile(1);
+		Assert.Equal(new[] { 12, 12, 12, 12, 12 }, Indices());
 	}
 
 	[Fact]

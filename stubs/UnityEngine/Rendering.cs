@@ -10,7 +10,7 @@ namespace UnityEngine {
 		Vector2[] uvArray = new Vector2[0], uv2Array = new Vector2[0], uv3Array = new Vector2[0];
 		Vector4[] tangentArray = new Vector4[0];
 		Color[] colorArray = new Color[0];
-		int[] triangleArray = new int[0];
+		int[][] subMeshArray = { new int[0] };
 
 		// Every array getter and setter copies, as the engine does.
 		public Vector3[] vertices { get => (Vector3[])vertexArray.Clone(); set => vertexArray = (Vector3[])value.Clone(); }
@@ -21,12 +21,22 @@ namespace UnityEngine {
 		public Vector4[] tangents { get => (Vector4[])tangentArray.Clone(); set => tangentArray = (Vector4[])value.Clone(); }
 		public Color[] colors { get => (Color[])colorArray.Clone(); set => colorArray = (Color[])value.Clone(); }
 		public Color32[] colors32 { get => colorArray.Select(c => (Color32)c).ToArray(); set => colorArray = value.Select(c => (Color)c).ToArray(); }
-		public int[] triangles { get => (int[])triangleArray.Clone(); set => triangleArray = (int[])value.Clone(); }
+		// All submeshes' triangles in turn; setting them leaves one submesh.
+		public int[] triangles { get => subMeshArray.SelectMany(t => t).ToArray(); set => subMeshArray = new[] { (int[])value.Clone() }; }
 		public int vertexCount => vertexArray.Length;
+		public int subMeshCount {
+			get => subMeshArray.Length;
+			set => subMeshArray = Enumerable.Range(0, value).Select(i => i < subMeshArray.Length ? subMeshArray[i] : new int[0]).ToArray();
+		}
+		public void SetTriangles(int[] triangles, int submesh) {
+			subMeshArray = (int[][])subMeshArray.Clone();
+			subMeshArray[submesh] = (int[])triangles.Clone();
+		}
 
 		/// <summary>
 		/// Appends every instance's vertices (moved by its matrix when useMatrices), normals, uvs and
-		/// triangles into this mesh as one submesh; an attribute that a part lacks is zero there.
+		/// the triangles of its subMeshIndex into this mesh as one submesh; an attribute that a part
+		/// lacks is zero there.
 		/// </summary>
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) {
 			var verts = new List<Vector3>();
@@ -36,7 +46,7 @@ namespace UnityEngine {
 			foreach (CombineInstance ci in combine) {
 				Matrix4x4 m = useMatrices ? ci.transform : Matrix4x4.identity;
 				Mesh part = ci.mesh;
-				tris.AddRange(part.triangleArray.Select(t => t + verts.Count));
+				tris.AddRange(part.subMeshArray[ci.subMeshIndex].Select(t => t + verts.Count));
 				for (int i = 0; i < part.vertexCount; i++) {
 					verts.Add(m.MultiplyPoint3x4(part.vertexArray[i]));
 					norms.Add(i < part.normalArray.Length ? m.MultiplyVector(part.normalArray[i]).normalized : Vector3.zero);
@@ -46,7 +56,7 @@ namespace UnityEngine {
 			vertexArray = verts.ToArray();
 			normalArray = norms.ToArray();
 			uvArray = uvs.ToArray();
-			triangleArray = tris.ToArray();
+			subMeshArray = new[] { tris.ToArray() };
 		}
 
 		// Bounds serve only the renderer's culling, which the stand-in does not do.
@@ -55,6 +65,7 @@ namespace UnityEngine {
 
 	public struct CombineInstance {
 		public Mesh mesh;
+		public int subMeshIndex;
 		public Matrix4x4 transform;
 	}
 
