@@ -113,6 +113,7 @@ public class Cloud : MonoBehaviour {
 
 			}
 			mesh.colors32 = colors;
+			mesh.normals = normals;
 		}
 	}
 	

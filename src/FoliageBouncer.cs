@@ -27,7 +27,7 @@ public class FoliageBouncer : MonoBehaviour {
     void FixedUpdate() {
         // The rotation is first clamped to within maxAngle of identity, so the spring below starts
         // from a bounded offset.
-        transform.localRotation = Quaternion.RotateTowards(Quaternion.identity, transform.rotation, maxAngle);
+        transform.localRotation = Quaternion.RotateTowards(Quaternion.identity, transform.localRotation, maxAngle);
 
         // spring to identity
         var localQuat = Quaternion.Inverse(transform.localRotation);

@@ -38,7 +38,7 @@ public class GameEdge {
             Vector3 start = transform0.localToWorldMatrix.MultiplyPoint3x4(Vector3.up * 0.2f);
             Vector3 end = transform1.localToWorldMatrix.MultiplyPoint3x4(Vector3.up * 0.2f);
 
-            Vector3 direction = start - end;
+            Vector3 direction = end - start;
             Vector3 middle = (start + end) / 2f;
             Vector3 arrow = middle + direction * fEdge.flow;
 
