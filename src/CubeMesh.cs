@@ -67,10 +67,10 @@ public class CubeMesh : MonoBehaviour {
 		colors = new Color[cubeMesh.vertexCount];
 		SetAllVerts (defaultColor);
 
-		SetupTexutre ();
+		SetupTexture ();
 	}
 
-	void SetupTexutre () {
+	void SetupTexture () {
 		// Size is the smallest power of two at or above an eighth of the vertex count.
 		int minSize=2,minCube = cubeMesh.vertexCount/8;
 		while (minSize < minCube) {

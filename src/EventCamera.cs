@@ -34,7 +34,7 @@ Vector3 planeCast (Vector2 screenPos, Plane plane){
 public GameObject planet;
 SphereCollider sphere;
 float grabAngle = 0;
-Transform grabTransorm;
+Transform grabTransform;
 
 private struct PlanetCast {
 	public Vector3 pos;
@@ -65,13 +65,13 @@ void Pan (PointerEventData eventData){
 
 		if (planetCast.hit && grabCast.hit) {
 
-		Vector3 vector1 = grabTransorm.localToWorldMatrix.inverse.MultiplyPoint (planetCast.pos);
-		Vector3 vector2 = grabTransorm.localToWorldMatrix.inverse.MultiplyPoint (grabCast.pos);
+		Vector3 vector1 = grabTransform.localToWorldMatrix.inverse.MultiplyPoint (planetCast.pos);
+		Vector3 vector2 = grabTransform.localToWorldMatrix.inverse.MultiplyPoint (grabCast.pos);
 
 		// Rotation that carries the current point back to the grab point, in grab-transform local
 		// space; Update spins by it.
 		Vector3 axis = Vector3.Cross (vector1, vector2);
-		axis = grabTransorm.localToWorldMatrix.MultiplyVector (axis);
+		axis = grabTransform.localToWorldMatrix.MultiplyVector (axis);
 		float angle = Vector3.Angle (vector1, vector2);
 		grabAngle = angle;
 		grabAxis = axis;
@@ -150,7 +150,7 @@ public void OnBeginPotentialCameraDrag (PointerEventData eventData){
 		pressPos2d = eventData.position;
 }
 void Awake () {
-	grabTransorm =  transform.parent.parent;
+	grabTransform =  transform.parent.parent;
 }
 
 	void UpdateZoomLerp () {
@@ -160,11 +160,11 @@ void Awake () {
 
 	public void SetPlanet (GameObject aPlanet){
 		planet = aPlanet;
-		// Needs grabTransorm from Awake, so it must run after Awake.
+		// Needs grabTransform from Awake, so it must run after Awake.
 		maxZoomDistance = planet.GetComponent<Planet>().radius*2 + 1;
 		foliageBouncer = planet.GetComponentInChildren<FoliageBouncer> ();
 
-		grabTransorm.position = planet.transform.position;
+		grabTransform.position = planet.transform.position;
 	}
 
 	void Start () {
@@ -187,7 +187,7 @@ void Awake () {
 		ScrollZoom ();
 		if (dragMode == DragMode.Pan) {
 			if (grabAngle > 0.0001f){
-				grabTransorm.RotateAround(grabTransorm.position , grabAxis.normalized, grabAngle);
+				grabTransform.RotateAround(grabTransform.position , grabAxis.normalized, grabAngle);
 				foliageBouncer.ApplyAngle(Quaternion.AngleAxis (grabAngle*0.02f,grabAxis.normalized));
 				// Eases the spin out by shrinking the square root of the angle, so spin keeps
 				// going after release and slows to zero.
