@@ -15,7 +15,7 @@ public class Atmosphere : MonoBehaviour {
 
 		for (int y=0; y<texture.height; y++) {
 			
-			Vector3 height = Vector3.zero;
+			Vector3 scattered = Vector3.zero;
 			for (int x=0; x<texture.width; x++) {
 				Vector2 uv = new Vector2 ((float)x / (float)texture.width, (float)y / (float)texture.height);
 
@@ -35,11 +35,11 @@ public class Atmosphere : MonoBehaviour {
 				pigment.z = 0.0f;
 				// Colour accumulates along each row: every pixel blends toward one by its pigment,
 				// so x walks outward through the atmosphere.
-				height = Vector3.Scale(height, (Vector3.one - pigment) );
-				height = height + Vector3.Scale (Vector3.one , pigment);
+				scattered = Vector3.Scale(scattered, (Vector3.one - pigment) );
+				scattered = scattered + Vector3.Scale (Vector3.one , pigment);
 
 				float density = 1.0f-Mathf.Clamp01(pos.y*scaleRatio);
-				Color col = new Color(height.x,height.y,density,1.0f);
+				Color col = new Color(scattered.x,scattered.y,density,1.0f);
 				texture.SetPixel(x,y,col);
 			}
 		}

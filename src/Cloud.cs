@@ -103,8 +103,8 @@ public class Cloud : MonoBehaviour {
 			Quaternion quat = Quaternion.Euler (Vector3.one*Random.Range(0f,1000000f));
 			Matrix4x4 rotMat = Matrix4x4.TRS (Vector3.zero, quat, Vector3.one);
 			for (int i=0; i<mesh.vertexCount; i++) {
-				Vector3 var = rotMat.MultiplyVector(mesh.normals[i])*0.5f + Vector3.one*0.5f;
-				colors [i] = new Color (var.x, var.y, var.z, 0);
+				Vector3 tint = rotMat.MultiplyVector(mesh.normals[i])*0.5f + Vector3.one*0.5f;
+				colors [i] = new Color (tint.x, tint.y, tint.z, 0);
 
 				float val = (mesh.vertices [i].y * 2 + 0.3f);
 				colors [i] += Color.black*val;

@@ -43,16 +43,16 @@ private struct PlanetCast {
 PlanetCast GetPlanetCast(Vector2 screenPos, GameObject planet){
 		sphere.enabled = true;
 
-		Ray ray2 = Camera.main.ScreenPointToRay (screenPos);
+		Ray ray = Camera.main.ScreenPointToRay (screenPos);
 		RaycastHit rhit;
 		PlanetCast planetCast;
 		planetCast.pos = Vector3.zero;
 
 		// The collider stays enabled only for this raycast so it does not catch other hits.
-		planetCast.hit = sphere.Raycast (ray2, out rhit, 1000000);
+		planetCast.hit = sphere.Raycast (ray, out rhit, 1000000);
 		if (planetCast.hit) {
 		
-				planetCast.pos = ray2.GetPoint (rhit.distance);
+				planetCast.pos = ray.GetPoint (rhit.distance);
 		}
 
 		sphere.enabled = false;
@@ -65,14 +65,14 @@ void Pan (PointerEventData eventData){
 
 		if (planetCast.hit && grabCast.hit) {
 
-		Vector3 vector1 = grabTransform.localToWorldMatrix.inverse.MultiplyPoint (planetCast.pos);
-		Vector3 vector2 = grabTransform.localToWorldMatrix.inverse.MultiplyPoint (grabCast.pos);
+		Vector3 dragPoint = grabTransform.localToWorldMatrix.inverse.MultiplyPoint (planetCast.pos);
+		Vector3 grabPoint = grabTransform.localToWorldMatrix.inverse.MultiplyPoint (grabCast.pos);
 
 		// Rotation that carries the current point back to the grab point, in grab-transform local
 		// space; Update spins by it.
-		Vector3 axis = Vector3.Cross (vector1, vector2);
+		Vector3 axis = Vector3.Cross (dragPoint, grabPoint);
 		axis = grabTransform.localToWorldMatrix.MultiplyVector (axis);
-		float angle = Vector3.Angle (vector1, vector2);
+		float angle = Vector3.Angle (dragPoint, grabPoint);
 		grabAngle = angle;
 		grabAxis = axis;
 	}
