@@ -17,7 +17,7 @@ public class Atmosphere : MonoBehaviour {
 			
 			Vector3 scattered = Vector3.zero;
 			for (int x=0; x<texture.width; x++) {
-				Vector2 uv = new Vector2 ((float)x / (float)texture.width, (float)y / (float)texture.height);
+				Vector2 uv = new Vector2 ((float)x / texture.width, (float)y / texture.height);
 
 				Vector2 pos = uv;
 				pos.x = pos.x*2.0f-1.0f;

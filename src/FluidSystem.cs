@@ -30,7 +30,7 @@ public class FluidSystem : MonoBehaviour {
             var fVert = gVert.fluidVerts[this];
             // Height is scaled by a quarter plus a 0.1 lift, so a height of 4 puts the ray start
             // 1.1 units up the vertex's local up axis.
-            Vector3 start = gVert.transform.localToWorldMatrix.MultiplyPoint(Vector3.up * (((float)gVert.height) / 4f + 0.1f));
+            Vector3 start = gVert.transform.localToWorldMatrix.MultiplyPoint(Vector3.up * (gVert.height / 4f + 0.1f));
             Vector3 flow = transform.parent.localToWorldMatrix.MultiplyVector(fVert.flow);
             Vector3 amount = gVert.transform.up * fVert.amount * 0.2f;
 

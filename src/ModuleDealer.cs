@@ -132,7 +132,7 @@ public class ModuleDealer : MonoBehaviour {
 
 			Module.ModuleInfo chosenModule = modules [testRotation] [Random.Range (0, modules [testRotation].Count)];
 
-			GameObject returnModule = Instantiate (chosenModule.obj) as GameObject;
+			GameObject returnModule = Instantiate (chosenModule.obj);
 			returnModule.transform.parent = aParent;
 			returnModule.transform.localScale = Vector3.one;
 			returnModule.transform.localPosition = aPosition;
@@ -172,7 +172,7 @@ public class ModuleDealer : MonoBehaviour {
 
 		Module.ModuleInfo chosenModule = modules [testRotation] [Random.Range (0, modules [testRotation].Count)];
 
-		GameObject returnModule = Instantiate (chosenModule.obj) as GameObject;
+		GameObject returnModule = Instantiate (chosenModule.obj);
 		returnModule.transform.localScale = Vector3.one;
 		returnModule.transform.localPosition = aPosition;
 		returnModule.transform.localEulerAngles = new Vector3 (0, chosenModule.rotation * -120, 0);

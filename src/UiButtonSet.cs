@@ -54,7 +54,7 @@ public class UiButtonSet : MonoBehaviour
 			
 			b.Select(b == inUiButton);
 			
-			if (b.on) if (audio) source.pitch = 1 - (float)i / (float)uiButtons.Length;
+			if (b.on) if (audio) source.pitch = 1 - (float)i / uiButtons.Length;
 		}
 
 		if (audio) source.PlayOneShot(clip);
