@@ -55,8 +55,6 @@ public class Brush : MonoBehaviour, IPointerClickHandler {
 		List<Brush> brushes = linkedBrushes.ToList ();
 		brushes.Add (this);
 
-		Brush returnBrush = this;
-
 		float[] cumulative = new float[brushes.Count];
 		for (int i=0; i<brushes.Count; i++) {
 			cumulative[i] = brushes[i].climateProbability.Evaluate(vert.polarity) * brushes[i].probablility;
@@ -74,7 +72,7 @@ public class Brush : MonoBehaviour, IPointerClickHandler {
 			}
 		}
 
-		return returnBrush;
+		return this;
 	}
 
 	

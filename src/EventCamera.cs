@@ -72,8 +72,7 @@ void Pan (PointerEventData eventData){
 		// space; Update spins by it.
 		Vector3 axis = Vector3.Cross (dragPoint, grabPoint);
 		axis = grabTransform.localToWorldMatrix.MultiplyVector (axis);
-		float angle = Vector3.Angle (dragPoint, grabPoint);
-		grabAngle = angle;
+		grabAngle = Vector3.Angle (dragPoint, grabPoint);
 		grabAxis = axis;
 	}
 

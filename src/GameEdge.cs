@@ -76,10 +76,9 @@ public class GameEdge {
     public void CalculateRestFlow() {
         Vector3 north  = Vector3.Normalize(gameVerts[0].transform.localPosition);
         Vector3 top    = Vector3.Cross(north, Vector3.up);
-        Vector3 flow   = direction;
         // The edge direction projected onto the east-west tangent of its first vertex gives the
         // circulating current; an edge running north-south gets zero.
-        restFlow = Vector3.Dot(top, flow);
+        restFlow = Vector3.Dot(top, direction);
     }
 
     public void Update () {}

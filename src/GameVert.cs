@@ -438,7 +438,7 @@ public class GameVert : MonoBehaviour, IPointerClickHandler, IPointerEnterHandle
 
 	public void Setup(){
 		// mesh is static, so every tile shares the last parent mesh that was assigned.
-		mesh = transform.gameObject.transform.parent.GetComponent<MeshFilter>().mesh;
+		mesh = transform.parent.GetComponent<MeshFilter>().mesh;
 		SetupTransform();
 	}
 

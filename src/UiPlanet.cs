@@ -10,8 +10,6 @@ public class UiPlanet : MonoBehaviour
 
 	void Start()
 	{
-		GameObject g = gameObject;
-		
 		Color[] colors = { Color.red, Color.green, Color.blue };
 		
 		List<UIVertex> vertices = new List<UIVertex>();
@@ -44,7 +42,7 @@ public class UiPlanet : MonoBehaviour
 			}
 		}
 		
-		CanvasRenderer r = g.GetComponent<CanvasRenderer>();
+		CanvasRenderer r = GetComponent<CanvasRenderer>();
 		
 		r.Clear();
 		
