@@ -18,9 +18,9 @@ public class GameTriangle
 
     private static float triangleMiddleHeight = 0.8660254f;
     private static Vector3[] triangleCornerDirections = new Vector3[] {
-        new Vector3(-0.8660254f, 0, 0.5f),
+        new Vector3(-triangleMiddleHeight, 0, 0.5f),
         new Vector3(0, 0, -1),
-        new Vector3(0.8660254f, 0, 0.5f),
+        new Vector3(triangleMiddleHeight, 0, 0.5f),
     };
 
     public class BridgeTrigger
