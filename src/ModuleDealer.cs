@@ -92,7 +92,7 @@ public class ModuleDealer : MonoBehaviour {
 			for(int i =0;i<slots;i++){
 				for(int j =0;j<2;j++){
 					bool Mirror = j == 0;
-					int testMirror = intsToIndex(rotateInts( Mirror ? intTypes : mirrorInts(intTypes), i));
+					int index = intsToIndex(rotateInts( Mirror ? intTypes : mirrorInts(intTypes), i));
 
 					Module.ModuleInfo info = new Module.ModuleInfo ();
 					info.height = height;
@@ -100,10 +100,10 @@ public class ModuleDealer : MonoBehaviour {
 					info.mirror = Mirror;
 					info.obj = myModule.gameObject;
 
-						if(modules[testMirror] == null){
-							modules[testMirror] = new List<Module.ModuleInfo>();
+						if(modules[index] == null){
+							modules[index] = new List<Module.ModuleInfo>();
 						}
-						modules[testMirror].Add(info);
+						modules[index].Add(info);
 				}
 			}
 		}
@@ -125,12 +125,12 @@ public class ModuleDealer : MonoBehaviour {
 				return null;
 			}
 		}
-			int testRotation = intsToIndex (someTypes);
-			if (modules [testRotation] == null) {
+			int index = intsToIndex (someTypes);
+			if (modules [index] == null) {
 				return null;
 			}
 
-			Module.ModuleInfo chosenModule = modules [testRotation] [Random.Range (0, modules [testRotation].Count)];
+			Module.ModuleInfo chosenModule = modules [index] [Random.Range (0, modules [index].Count)];
 
 			GameObject returnModule = Instantiate (chosenModule.obj);
 			returnModule.transform.parent = aParent;
@@ -154,23 +154,23 @@ public class ModuleDealer : MonoBehaviour {
 			}
 		}
 
-		int testRotation = intsToIndex (someTypes);
+		int index = intsToIndex (someTypes);
 		// Also catches negative types, which give a negative index.
-		if (testRotation > (modules.Length - 1) || testRotation < 0) {
+		if (index > (modules.Length - 1) || index < 0) {
 			if (debug) {
 				print("module query out of range " + DebugTypes (someTypes));
 			}
 			return null;
 		}
 
-		if (modules [testRotation] == null) {
+		if (modules [index] == null) {
 			if (debug) {
 				print("no module of type " + DebugTypes (someTypes));
 			}
 			return null;
 		}
 
-		Module.ModuleInfo chosenModule = modules [testRotation] [Random.Range (0, modules [testRotation].Count)];
+		Module.ModuleInfo chosenModule = modules [index] [Random.Range (0, modules [index].Count)];
 
 		GameObject returnModule = Instantiate (chosenModule.obj);
 		returnModule.transform.localScale = Vector3.one;
